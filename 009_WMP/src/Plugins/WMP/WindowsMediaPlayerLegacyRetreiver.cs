@@ -1,0 +1,52 @@
+using System;
+using CyveTor.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using Plugins.Common;
+using UIAComWrapper;
+
+namespace Plugins.WMP
+{
+    public class WindowsMediaPlayerLegacyRetreiver : IDocumentRetreiver
+    {
+        private readonly AutomationPath trackTitleNodeFinder;
+
+        public WindowsMediaPlayerLegacyRetreiver()
+        {
+            // The legacy layout reaches the title through Pane, then Custom, then Edit. The newer
+            // layout has Group where this has Custom.
+            trackTitleNodeFinder = new AutomationPath(new[] { new AutomationNodeRule(ControlType.Pane), new AutomationNodeRule(ControlType.Custom), new AutomationNodeRule(ControlType.Edit) }, false);
+        }
+
+        private static bool IsLegacy(ApplicationInfo a)
+        {
+            // Matches only when the module version is exactly this string and the file version is
+            // below 12.0.18362. A missing file version never matches.
+            return string.Equals(a.Process.MainModuleVersion, "12.0.18362.1", StringComparison.Ordinal) &&
+                   a.Process.FileVersion is Version version && version < new Version(12, 0, 18362);
+        }
+
+        public DocumentInfo GetDocument(ApplicationInfo application)
+        {
+            if (!IsLegacy(application))
+                return null;
+            return GetDocumentFromProcess(application.WindowHandle);
+        }
+
+        public DocumentInfo GetDocumentFromProcess(IntPtr windowHandle)
+        {
+            TimeSpan timeSpan;
+            string dependencyValue;
+
+            // Returns null when the path finds no text. Text that parses as a TimeSpan, such as
+            // "01:23", is the play time rather than a title, so it is ignored.
+            if ((dependencyValue = trackTitleNodeFinder.GetText(windowHandle)) != null && !TimeSpan.TryParse(dependencyValue, out timeSpan))
+                return new DocumentInfo
+                {
+                    Url = dependencyValue,
+                    Title = dependencyValue,
+                    Description = "Windows Media Player"
+                };
+
+            return null;
+        }
+    }
+}
