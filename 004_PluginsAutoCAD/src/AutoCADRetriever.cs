@@ -21,6 +21,8 @@ namespace Plugins.AutoCAD
 
         readonly Dictionary<string, DocumentInfo> _cachedDoc = new Dictionary<string, DocumentInfo>();
 
+        protected override DocumentInfo GetDocumentInfo(ApplicationInfo application) => GetCurrentDocument();
+
         DocumentInfo GetCurrentDocument()
         {
             dynamic dsm = null;

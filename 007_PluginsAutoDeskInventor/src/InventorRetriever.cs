@@ -21,6 +21,8 @@ namespace Plugins.AutoDeskInventor
 
         readonly Dictionary<string, DocumentInfo> _fileToDocumentInfoMapping = new Dictionary<string, DocumentInfo>();
 
+        protected override DocumentInfo GetDocumentInfo(ApplicationInfo application) => TryToGetDocumentInfo();
+
         DocumentInfo TryToGetDocumentInfo()
         {
             dynamic inventor = null;

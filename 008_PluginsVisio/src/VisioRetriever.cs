@@ -20,6 +20,8 @@ namespace Plugins.Visio
 			return application.ExecutablePath.EndsWith(@"\VISIO.EXE", StringComparison.OrdinalIgnoreCase);
 		}
 
+		protected override DocumentInfo GetDocumentInfo(ApplicationInfo application) => GetDocument();
+
 		DocumentInfo GetDocument()
 		{
 			dynamic visio = null;

@@ -150,14 +150,15 @@ namespace Plugins.BluebeamRevu
             Match match;
             try
             {
-                match = Regex.Match(commandLine, pattern);
+                // The option is followed by the path, quoted or bare.
+                match = Regex.Match(commandLine, pattern + @"\s+(?:""([^""]*)""|(\S+))");
             } catch (Exception e)
             {
                 Logger.LogException(e);
                 return null;
             }
             // Returns the first captured group, trimmed, or null when no group was captured.
-            return (match.Success || match.Groups.Count >= 2 ? match.Groups.Cast<Group>().Skip(1).Select(x => x.Value.Trim()).FirstOrDefault() : null);
+            return (match.Success ? match.Groups.Cast<Group>().Skip(1).Where(x => x.Success).Select(x => x.Value.Trim()).FirstOrDefault() : null);
         }
     }
 }
