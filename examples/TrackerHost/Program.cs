@@ -1,7 +1,8 @@
 // Example host: does the activity tracker's part. Loads the plug-ins beside it, builds one
 // ApplicationInfo from its arguments and prints what each registered retriever returns.
 // Arguments: executable path, window title, process id, process command line, main module
-// version, file version, window handle (the trailing ones may be left out).
+// version, file version, window handle (the trailing ones may be left out), then the paths that
+// describe the window's UI Automation tree to its stand-in, such as "Pane/Group/Edit=Song".
 using System;
 using System.Linq;
 using CyveTor.Client.Tracker;
@@ -28,6 +29,7 @@ public static class Program
             },
             WindowHandle = new IntPtr(Arg(6) == null ? 0 : long.Parse(Arg(6))),
         };
+        UIAComWrapper.AutomationElement.Describe(application.WindowHandle, args.Skip(7));
         foreach (var retriever in registry.GetAll<IDocumentRetreiver>())
         {
             Console.Write(retriever.GetType().Name + ": ");

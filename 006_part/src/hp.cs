@@ -1,0 +1,12 @@
+using System.IO;
+
+internal static class hp
+{
+	/// <summary>
+	/// Hands back the stream it is given.
+	/// </summary>
+	internal static T bn<T>(T stream) where T : Stream
+	{
+		return stream;
+	}
+}
