@@ -1,5 +1,5 @@
 using System;
-using Oblatix.CyveTor.Shared;
+using Finkit.CyveTor.Shared;
 
 namespace Shared.Storage
 {

@@ -3,9 +3,9 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Oblatix.CyveTor.Shared;
-using Oblatix.CyveTor.Shared.AppSettings;
-using Oblatix.CyveTor.Shared.StartupServices;
+using Finkit.CyveTor.Shared;
+using Finkit.CyveTor.Shared.AppSettings;
+using Finkit.CyveTor.Shared.StartupServices;
 using Shared.Storage.DeviceInformation;
 using Shared.Storage.DocumentDb;
 

@@ -1,9 +1,9 @@
 using System;
-using Oblatix.CyveTor.Shared;
-using Oblatix.CyveTor.Shared.AppSettings;
-using Oblatix.CyveTor.Shared.Display;
-using Oblatix.CyveTor.Shared.Screenshots.Settings;
-using Oblatix.CyveTor.Shared.SystemInformation;
+using Finkit.CyveTor.Shared;
+using Finkit.CyveTor.Shared.AppSettings;
+using Finkit.CyveTor.Shared.Display;
+using Finkit.CyveTor.Shared.Screenshots.Settings;
+using Finkit.CyveTor.Shared.SystemInformation;
 
 namespace Shared.Storage
 {
@@ -33,7 +33,7 @@ namespace Shared.Storage
                 .Update("environment.deviceName", SystemInfo.Current?.DeviceSystemName ?? Environment.MachineName)
 
                 // Export
-                .Update("export.dateTimeFormat", Oblatix.CyveTor.Shared.DataExport.ExportDateTimeFormat.Local)
+                .Update("export.dateTimeFormat", Finkit.CyveTor.Shared.DataExport.ExportDateTimeFormat.Local)
 
                 // General
                 .Update("general.firstDayOfWeek", DayOfWeek.Monday)

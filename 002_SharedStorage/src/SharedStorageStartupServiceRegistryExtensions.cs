@@ -21,7 +21,7 @@ namespace Shared.Storage
     /// </summary>
     public static class SharedStorageStartupServiceRegistryExtensions
     {
-        public static Oblatix.CyveTor.Shared.StartupServices.IStartupServiceRegistry AddStorageServices(this Oblatix.CyveTor.Shared.StartupServices.IStartupServiceRegistry startupServiceRegistry)
+        public static Finkit.CyveTor.Shared.StartupServices.IStartupServiceRegistry AddStorageServices(this Finkit.CyveTor.Shared.StartupServices.IStartupServiceRegistry startupServiceRegistry)
         {
             // StorageConfigurationService goes first because it registers the database services
             // every later startup service depends on.
@@ -34,7 +34,7 @@ namespace Shared.Storage
         /// For hosts that register the database services themselves and must skip
         /// StorageConfigurationService.
         /// </summary>
-        public static Oblatix.CyveTor.Shared.StartupServices.IStartupServiceRegistry AddStorageServicesWithoutConfiguration(this Oblatix.CyveTor.Shared.StartupServices.IStartupServiceRegistry startupServiceRegistry)
+        public static Finkit.CyveTor.Shared.StartupServices.IStartupServiceRegistry AddStorageServicesWithoutConfiguration(this Finkit.CyveTor.Shared.StartupServices.IStartupServiceRegistry startupServiceRegistry)
         {
             return startupServiceRegistry
                 .Add<DatabaseInitializationService>()

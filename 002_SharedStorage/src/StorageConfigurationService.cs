@@ -3,10 +3,10 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
-using Oblatix.CyveTor.Shared;
-using Oblatix.CyveTor.Shared.AppSettings;
-using Oblatix.CyveTor.Shared.Ioc.Autofac;
-using Oblatix.CyveTor.Shared.StartupServices;
+using Finkit.CyveTor.Shared;
+using Finkit.CyveTor.Shared.AppSettings;
+using Finkit.CyveTor.Shared.Ioc.Autofac;
+using Finkit.CyveTor.Shared.StartupServices;
 using Shared.Storage.Databases;
 using Shared.Storage.Reporting;
 

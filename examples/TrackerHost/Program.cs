@@ -9,40 +9,43 @@ using CyveTor.Client.Tracker;
 using CyveTor.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using CyveTor.Client.Tracker.Plugins;
 
-public static class Program
+namespace TrackerHost
 {
-    public static void Main(string[] args)
+    public static class Program
     {
-        string Arg(int i) => args.Length > i && args[i] != "" ? args[i] : null;
-        var registry = new ServiceRegistry();
-        PluginLoader.LoadPlugins(AppDomain.CurrentDomain.BaseDirectory, registry);
-        var application = new ApplicationInfo
+        public static void Main(string[] args)
         {
-            ExecutablePath = Arg(0),
-            Title = Arg(1),
-            ProcInfo = new ProcessInfo
+            string Arg(int i) => args.Length > i && args[i] != "" ? args[i] : null;
+            var registry = new ServiceRegistry();
+            PluginLoader.LoadPlugins(AppDomain.CurrentDomain.BaseDirectory, registry);
+            var application = new ApplicationInfo
             {
-                ProcessId = Arg(2) == null ? (int?)null : int.Parse(Arg(2)),
-                CommandLine = Arg(3),
-                MainModuleVersion = Arg(4),
-                FileVersion = Arg(5) == null ? null : Version.Parse(Arg(5)),
-            },
-            WindowHandle = new IntPtr(Arg(6) == null ? 0 : long.Parse(Arg(6))),
-        };
-        UIAComWrapper.AutomationElement.Describe(application.WindowHandle, args.Skip(7));
-        foreach (var retriever in registry.GetAll<IDocumentRetreiver>())
-        {
-            Console.Write(retriever.GetType().Name + ": ");
-            try
+                ExecutablePath = Arg(0),
+                Title = Arg(1),
+                ProcInfo = new ProcessInfo
+                {
+                    ProcessId = Arg(2) == null ? (int?)null : int.Parse(Arg(2)),
+                    CommandLine = Arg(3),
+                    MainModuleVersion = Arg(4),
+                    FileVersion = Arg(5) == null ? null : Version.Parse(Arg(5)),
+                },
+                WindowHandle = new IntPtr(Arg(6) == null ? 0 : long.Parse(Arg(6))),
+            };
+            UIAComWrapper.AutomationElement.Describe(application.WindowHandle, args.Skip(7));
+            foreach (var retriever in registry.GetAll<IDocumentRetreiver>())
             {
-                var document = retriever.GetDocument(application);
-                Console.WriteLine(document == null
-                    ? "no document"
-                    : string.Join(", ", typeof(DocumentInfo).GetProperties().Where(p => p.GetValue(document) != null).Select(p => p.Name + "=" + p.GetValue(document))));
-            }
-            catch (Exception e)
-            {
-                Console.WriteLine(e.GetType().Name + ": " + e.Message);
+                Console.Write(retriever.GetType().Name + ": ");
+                try
+                {
+                    var document = retriever.GetDocument(application);
+                    Console.WriteLine(document == null
+                        ? "no document"
+                        : string.Join(", ", typeof(DocumentInfo).GetProperties().Where(p => p.GetValue(document) != null).Select(p => p.Name + "=" + p.GetValue(document))));
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine(e.GetType().Name + ": " + e.Message);
+                }
             }
         }
     }

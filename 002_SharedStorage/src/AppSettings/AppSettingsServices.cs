@@ -1,0 +1,23 @@
+// Registered by StorageModule or SharedStorageStartupServiceRegistryExtensions by name only; their
+// own work is not part of this library's first commit.
+using System.Threading;
+using System.Threading.Tasks;
+using Finkit.CyveTor.Shared.StartupServices;
+
+namespace Shared.Storage.AppSettings
+{
+    public class DatabaseSettingsSource
+    {
+    }
+
+    public class SettingsDatabase
+    {
+    }
+
+    public class DatabaseSettingsSourceStartupService : IStartupService
+    {
+        public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken) => Task.FromResult(StartupServiceStartResult.Success);
+
+        public Task StopAsync(CancellationToken cancellationToken) => Task.FromResult(0);
+    }
+}

@@ -1,0 +1,8 @@
+// Registered by StorageModule or SharedStorageStartupServiceRegistryExtensions by name only; their
+// own work is not part of this library's first commit.
+namespace Shared.Storage.Reporting.ReportQueries.FirstLastActiveTime
+{
+    public class FirstLastActiveTimeReport
+    {
+    }
+}

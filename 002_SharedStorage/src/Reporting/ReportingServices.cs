@@ -1,0 +1,42 @@
+// Registered by StorageModule or SharedStorageStartupServiceRegistryExtensions by name only; their
+// own work is not part of this library's first commit.
+using System.Threading;
+using System.Threading.Tasks;
+using Finkit.CyveTor.Shared.StartupServices;
+
+namespace Shared.Storage.Reporting
+{
+    public class ReportUpdateController
+    {
+    }
+
+    public class ReportGeneratorRegistry
+    {
+    }
+
+    public class ReportGarbageCollector
+    {
+    }
+
+    public class ReportService
+    {
+    }
+
+    public class ReportCache
+    {
+    }
+
+    public class ReportUpdateService : IStartupService
+    {
+        public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken) => Task.FromResult(StartupServiceStartResult.Success);
+
+        public Task StopAsync(CancellationToken cancellationToken) => Task.FromResult(0);
+    }
+
+    public class ReportCacheStartupService : IStartupService
+    {
+        public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken) => Task.FromResult(StartupServiceStartResult.Success);
+
+        public Task StopAsync(CancellationToken cancellationToken) => Task.FromResult(0);
+    }
+}

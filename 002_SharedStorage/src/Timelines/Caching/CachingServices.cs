@@ -1,0 +1,26 @@
+// Registered by StorageModule or SharedStorageStartupServiceRegistryExtensions by name only; their
+// own work is not part of this library's first commit.
+using System;
+using System.Reactive.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Finkit.CyveTor.Shared.StartupServices;
+
+namespace Shared.Storage.Timelines.Caching
+{
+    public interface ITimelineCache
+    {
+    }
+
+    public class TimelineCache : ITimelineCache
+    {
+        public IObservable<ITimelineCache> Observe() => Observable.Never<ITimelineCache>();
+    }
+
+    public class TimelineCacheRefreshService : IStartupService
+    {
+        public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken) => Task.FromResult(StartupServiceStartResult.Success);
+
+        public Task StopAsync(CancellationToken cancellationToken) => Task.FromResult(0);
+    }
+}

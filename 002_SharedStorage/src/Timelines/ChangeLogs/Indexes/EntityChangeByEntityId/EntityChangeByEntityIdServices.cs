@@ -1,0 +1,12 @@
+// Registered by StorageModule or SharedStorageStartupServiceRegistryExtensions by name only; their
+// own work is not part of this library's first commit.
+namespace Shared.Storage.Timelines.ChangeLogs.Indexes.EntityChangeByEntityId
+{
+    public interface IChangeLogEntityChangeByEntityIdIndexReader
+    {
+    }
+
+    public class ChangeLogEntityChangeByEntityIdIndex : IChangeLogIndexName, IChangeLogEntityChangeByEntityIdIndexReader, IChangeLogIndexUpdater
+    {
+    }
+}

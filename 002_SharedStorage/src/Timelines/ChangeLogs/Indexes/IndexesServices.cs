@@ -1,0 +1,38 @@
+// Registered by StorageModule or SharedStorageStartupServiceRegistryExtensions by name only; their
+// own work is not part of this library's first commit.
+using System.Threading;
+using System.Threading.Tasks;
+using Finkit.CyveTor.Shared.StartupServices;
+
+namespace Shared.Storage.Timelines.ChangeLogs.Indexes
+{
+    public interface IChangeLogIndexName
+    {
+    }
+
+    public interface IChangeLogIndexUpdater
+    {
+    }
+
+    public class ChangeLogIndexUpdateScheduler
+    {
+    }
+
+    public class ChangeLogIndexUpdater
+    {
+    }
+
+    public class ChangeLogIndexGarbageCollectorService : IStartupService
+    {
+        public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken) => Task.FromResult(StartupServiceStartResult.Success);
+
+        public Task StopAsync(CancellationToken cancellationToken) => Task.FromResult(0);
+    }
+
+    public class ChangeLogCacheGarbageCollectorService : IStartupService
+    {
+        public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken) => Task.FromResult(StartupServiceStartResult.Success);
+
+        public Task StopAsync(CancellationToken cancellationToken) => Task.FromResult(0);
+    }
+}
