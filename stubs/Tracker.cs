@@ -98,11 +98,12 @@ namespace CyveTor.Client.Tracker.Plugins
     public static class PluginLoader
     {
         /// <summary>
-        /// Loads every assembly of the folder and constructs each [Plugin] class with the registry.
+        /// Loads every plug-in assembly (Plugins.*.dll) of the folder and constructs each [Plugin]
+        /// class with the registry.
         /// </summary>
         public static void LoadPlugins(string folder, IServiceRegistry serviceRegistry)
         {
-            foreach (var file in Directory.GetFiles(folder, "*.dll"))
+            foreach (var file in Directory.GetFiles(folder, "Plugins.*.dll"))
                 foreach (var type in Assembly.LoadFrom(file).GetTypes().Where(t => t.IsDefined(typeof(PluginAttribute), false)))
                     Activator.CreateInstance(type, serviceRegistry);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 using System.ServiceModel;
 using Exchange365WS;
@@ -13,7 +14,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
 		/// </summary>
 		public static IEnumerable<CalendarItemType> GetCalendarItems(string username, string password, DateTime from, DateTime to)
 		{
-			var uri = new Uri("O365WebServiceUrl");
+			var uri = new Uri(ConfigurationManager.AppSettings["O365WebServiceUrl"]);
 			var binding = new BasicHttpBinding();
 			binding.Security.Mode = BasicHttpSecurityMode.Transport;
 			binding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Basic;
@@ -31,7 +32,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
 			return GetCalendarItems(exchangeService, calendarView);
 		}
 
-		private static IEnumerable<CalendarItemType> GetCalendarItems(ExchangeServicePortTypeClient exchangeServicePortTypeClient, CalendarViewType calendarView)
+		internal static IEnumerable<CalendarItemType> GetCalendarItems(ExchangeServicePortTypeClient exchangeServicePortTypeClient, CalendarViewType calendarView)
 		{
 			var findItemType = new FindItemType
 			{

@@ -189,6 +189,14 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 			}
 		}
 
+		/// <summary>
+		/// The connection is valid once a connection test has succeeded.
+		/// </summary>
+		private bool IsConnectionValid()
+		{
+			return IsAuthSuccess;
+		}
+
 		#endregion
 
 		#region Moving through wizard and creating new timeline
@@ -245,6 +253,22 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 		}
 
 		public override bool IsLastPage => true;
+
+		/// <summary>
+		/// Called by the wizard on the last page: sets up the new timeline, or the edited one, with
+		/// the chosen values and hands it to the wizard's state.
+		/// </summary>
+		public override void Finish()
+		{
+			var timeline = State.EditedTimeline != null
+				? (ExchangeCalendarTimeline)State.EditedTimeline
+				: mTimelineFactory.CreateTimeline<ExchangeCalendarTimeline>();
+			timeline.DisplayName = Title;
+			timeline.UpdateInterval = TimeSpan.FromSeconds(int.Parse(UpdateInterval));
+			timeline.Color = GetSelectedColor();
+			timeline.AccessToken = credentials.AccessToken;
+			State.Timeline = timeline;
+		}
 
 		#endregion
 	}

@@ -46,25 +46,16 @@ namespace Shared.Storage.Databases
         /// </summary>
         public static void RegisterAssemblyServices(ContainerBuilder builder, Assembly[] assemblies, IGlobalAppSettingsSnapshot appSettingsSnapshot, string databaseName, DatabaseTypes databaseType, string providerName)
         {
+            // Only this assembly and those that reference it can hold a registration.
+            var storageAssembly = typeof(IDatabaseServiceRegistration).Assembly;
             var registrations = assemblies
-                .SelectMany(GetLoadableTypes)
+                .Where(a => a == storageAssembly || a.GetReferencedAssemblies().Any(r => r.FullName == storageAssembly.FullName))
+                .SelectMany(a => a.GetTypes())
                 .Where(t => typeof(IDatabaseServiceRegistration).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract)
                 .Select(t => (IDatabaseServiceRegistration)Activator.CreateInstance(t))
                 .Where(r => r.DatabaseName == databaseName && r.DatabaseType == databaseType && r.ProviderName == providerName);
             foreach (var registration in registrations)
                 registration.RegisterServices(builder, appSettingsSnapshot);
-        }
-
-        private static Type[] GetLoadableTypes(Assembly assembly)
-        {
-            try
-            {
-                return assembly.GetTypes();
-            }
-            catch (ReflectionTypeLoadException e)
-            {
-                return e.Types.Where(t => t != null).ToArray();
-            }
         }
     }
 }
