@@ -1,8 +1,5 @@
 // Registered by StorageModule or SharedStorageStartupServiceRegistryExtensions by name only; their
 // own work is not part of this library's first commit.
-using System.Threading;
-using System.Threading.Tasks;
-using Finkit.CyveTor.Shared.StartupServices;
 
 namespace Shared.Storage.Reporting
 {
@@ -26,17 +23,11 @@ namespace Shared.Storage.Reporting
     {
     }
 
-    public class ReportUpdateService : IStartupService
+    public class ReportUpdateService : StartupServiceWithoutWork
     {
-        public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken) => Task.FromResult(StartupServiceStartResult.Success);
-
-        public Task StopAsync(CancellationToken cancellationToken) => Task.FromResult(0);
     }
 
-    public class ReportCacheStartupService : IStartupService
+    public class ReportCacheStartupService : StartupServiceWithoutWork
     {
-        public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken) => Task.FromResult(StartupServiceStartResult.Success);
-
-        public Task StopAsync(CancellationToken cancellationToken) => Task.FromResult(0);
     }
 }

@@ -2,9 +2,6 @@
 // own work is not part of this library's first commit.
 using System;
 using System.Reactive.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using Finkit.CyveTor.Shared.StartupServices;
 
 namespace Shared.Storage.Timelines
 {
@@ -29,10 +26,7 @@ namespace Shared.Storage.Timelines
     {
     }
 
-    public class TimelineGarbageCollectorService : IStartupService
+    public class TimelineGarbageCollectorService : StartupServiceWithoutWork
     {
-        public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken) => Task.FromResult(StartupServiceStartResult.Success);
-
-        public Task StopAsync(CancellationToken cancellationToken) => Task.FromResult(0);
     }
 }

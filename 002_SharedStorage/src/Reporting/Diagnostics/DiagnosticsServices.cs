@@ -1,8 +1,5 @@
 // Registered by StorageModule or SharedStorageStartupServiceRegistryExtensions by name only; their
 // own work is not part of this library's first commit.
-using System.Threading;
-using System.Threading.Tasks;
-using Finkit.CyveTor.Shared.StartupServices;
 
 namespace Shared.Storage.Reporting.Diagnostics
 {
@@ -18,10 +15,7 @@ namespace Shared.Storage.Reporting.Diagnostics
     {
     }
 
-    public class ReportingDiagnosticsWatcherService : IStartupService
+    public class ReportingDiagnosticsWatcherService : StartupServiceWithoutWork
     {
-        public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken) => Task.FromResult(StartupServiceStartResult.Success);
-
-        public Task StopAsync(CancellationToken cancellationToken) => Task.FromResult(0);
     }
 }

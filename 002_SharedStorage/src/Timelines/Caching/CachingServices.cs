@@ -2,9 +2,6 @@
 // own work is not part of this library's first commit.
 using System;
 using System.Reactive.Linq;
-using System.Threading;
-using System.Threading.Tasks;
-using Finkit.CyveTor.Shared.StartupServices;
 
 namespace Shared.Storage.Timelines.Caching
 {
@@ -17,10 +14,7 @@ namespace Shared.Storage.Timelines.Caching
         public IObservable<ITimelineCache> Observe() => Observable.Never<ITimelineCache>();
     }
 
-    public class TimelineCacheRefreshService : IStartupService
+    public class TimelineCacheRefreshService : StartupServiceWithoutWork
     {
-        public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken) => Task.FromResult(StartupServiceStartResult.Success);
-
-        public Task StopAsync(CancellationToken cancellationToken) => Task.FromResult(0);
     }
 }

@@ -1,8 +1,5 @@
 // Registered by StorageModule or SharedStorageStartupServiceRegistryExtensions by name only; their
 // own work is not part of this library's first commit.
-using System.Threading;
-using System.Threading.Tasks;
-using Finkit.CyveTor.Shared.StartupServices;
 
 namespace Shared.Storage.Users.Caching
 {
@@ -10,10 +7,7 @@ namespace Shared.Storage.Users.Caching
     {
     }
 
-    public class UserCacheService : IStartupService
+    public class UserCacheService : StartupServiceWithoutWork
     {
-        public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken) => Task.FromResult(StartupServiceStartResult.Success);
-
-        public Task StopAsync(CancellationToken cancellationToken) => Task.FromResult(0);
     }
 }

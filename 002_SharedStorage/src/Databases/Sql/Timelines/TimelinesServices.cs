@@ -1,15 +1,9 @@
 // Registered by StorageModule or SharedStorageStartupServiceRegistryExtensions by name only; their
 // own work is not part of this library's first commit.
-using System.Threading;
-using System.Threading.Tasks;
-using Finkit.CyveTor.Shared.StartupServices;
 
 namespace Shared.Storage.Databases.Sql.Timelines
 {
-    public class SqlTimelineGarbageCollectorService : IStartupService
+    public class SqlTimelineGarbageCollectorService : StartupServiceWithoutWork
     {
-        public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken) => Task.FromResult(StartupServiceStartResult.Success);
-
-        public Task StopAsync(CancellationToken cancellationToken) => Task.FromResult(0);
     }
 }

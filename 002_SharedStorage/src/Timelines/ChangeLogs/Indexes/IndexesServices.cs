@@ -1,8 +1,5 @@
 // Registered by StorageModule or SharedStorageStartupServiceRegistryExtensions by name only; their
 // own work is not part of this library's first commit.
-using System.Threading;
-using System.Threading.Tasks;
-using Finkit.CyveTor.Shared.StartupServices;
 
 namespace Shared.Storage.Timelines.ChangeLogs.Indexes
 {
@@ -22,17 +19,11 @@ namespace Shared.Storage.Timelines.ChangeLogs.Indexes
     {
     }
 
-    public class ChangeLogIndexGarbageCollectorService : IStartupService
+    public class ChangeLogIndexGarbageCollectorService : StartupServiceWithoutWork
     {
-        public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken) => Task.FromResult(StartupServiceStartResult.Success);
-
-        public Task StopAsync(CancellationToken cancellationToken) => Task.FromResult(0);
     }
 
-    public class ChangeLogCacheGarbageCollectorService : IStartupService
+    public class ChangeLogCacheGarbageCollectorService : StartupServiceWithoutWork
     {
-        public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken) => Task.FromResult(StartupServiceStartResult.Success);
-
-        public Task StopAsync(CancellationToken cancellationToken) => Task.FromResult(0);
     }
 }
