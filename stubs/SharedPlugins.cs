@@ -2,7 +2,6 @@
 // logger and the collection helpers that the plug-ins call.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 
 namespace Finkit.CyveTor.Shared.Plugins
@@ -22,7 +21,7 @@ namespace Finkit.CyveTor.Shared
 {
     public static class Logger
     {
-        public static void LogException(Exception exception) => Trace.TraceError(exception.ToString());
+        public static void LogException(Exception exception) => Logging.ApplicationLog.WriteError(exception);
     }
 }
 
