@@ -57,8 +57,10 @@ namespace Shared.Storage
                         .ConfigureAwait(false))
                         .SingleOrDefault();
                 // Reuses the database id when present so settings and database agree; otherwise a
-                // new GUID becomes the id.
+                // new GUID becomes the id and is stored as the environment document.
                 environmentId = environmentDocument?.EnvironmentId ?? Guid.NewGuid().ToString();
+                if (environmentDocument == null)
+                    await _documentDatabase.InsertAsync(new EnvironmentDocument { EnvironmentId = environmentId }, cancellationToken).ConfigureAwait(false);
 
                 using (var globalAppAppSettingsUpdater = await _globalAppSettings.GetUpdaterAsync(cancellationToken).ConfigureAwait(false))
                 {

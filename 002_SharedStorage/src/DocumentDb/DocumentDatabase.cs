@@ -4,6 +4,7 @@ using System.Linq.Expressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Shared.Storage.DatabaseInitialization;
 
 namespace Shared.Storage.DocumentDb
@@ -49,6 +50,26 @@ namespace Shared.Storage.DocumentDb
                 }
             }
             return Task.FromResult<IEnumerable<T>>(documents);
+        }
+
+        /// <summary>
+        /// Stores a new document of T's document type under its configured id and next timestamp,
+        /// leaving out the members that are not serialized.
+        /// </summary>
+        public Task InsertAsync<T>(T document, CancellationToken cancellationToken)
+        {
+            DocumentConfiguration<T> configuration;
+            lock (_configurations)
+                configuration = (DocumentConfiguration<T>)_configurations[typeof(T)];
+            var content = JObject.FromObject(document);
+            foreach (var member in configuration.NotSerialized)
+                content.Remove(((MemberExpression)member.Body).Member.Name);
+            var timestamp = configuration.GetNextTimestamp?.Invoke(configuration.GetTimestamp(document));
+            using (var queryable = _provider.OpenConnection())
+            using (var command = queryable.CreateCommand("INSERT INTO Documents (Id, DocumentType, Timestamp, Content) VALUES (@p0, @p1, @p2, @p3)",
+                configuration.GetId(document), configuration.DocumentType, timestamp, content.ToString(Formatting.None)))
+                command.ExecuteNonQuery();
+            return Task.FromResult(0);
         }
     }
 
