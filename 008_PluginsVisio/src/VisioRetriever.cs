@@ -25,12 +25,13 @@ namespace Plugins.Visio
 		DocumentInfo GetDocument()
 		{
 			dynamic visio = null;
+			dynamic activeDocument = null;
 
 			try
 			{
 				visio = Marshal.GetActiveObject("Visio.Application");
 
-				var activeDocument = ReflectionDynamicWrapperExtension.AsDynamic(visio).ActiveDocument;
+				activeDocument = ReflectionDynamicWrapperExtension.AsDynamic(visio).ActiveDocument;
 
 				var fullName = ReflectionDynamicWrapperExtension.AsDynamic(activeDocument).FullName;
 				if (string.IsNullOrEmpty(fullName)) return null;
@@ -44,6 +45,10 @@ namespace Plugins.Visio
 			}
 			finally
 			{
+				if (activeDocument != null)
+				{
+					Marshal.ReleaseComObject(activeDocument);
+				}
 				if (visio != null)
 				{
 					Marshal.ReleaseComObject(visio);
