@@ -18,9 +18,9 @@ namespace Plugins.WMP
 
         private static bool IsLegacy(ApplicationInfo a)
         {
-            // Matches only when the module version is exactly this string and the file version is
-            // below 12.0.18362. A missing file version never matches.
-            return string.Equals(a.Process.MainModuleVersion, "12.0.18362.1", StringComparison.Ordinal) &&
+            // Matches a player 12 module version (an older player names its own build, such as
+            // 12.0.17134.1) with a file version below 12.0.18362. A missing file version never matches.
+            return a.Process.MainModuleVersion?.StartsWith("12.0.", StringComparison.Ordinal) == true &&
                    a.Process.FileVersion is Version version && version < new Version(12, 0, 18362);
         }
 
