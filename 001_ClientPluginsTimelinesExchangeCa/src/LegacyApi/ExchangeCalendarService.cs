@@ -19,7 +19,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
 			binding.Security.Mode = BasicHttpSecurityMode.Transport;
 			binding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Basic;
 			var endpointAddress = new EndpointAddress(uri);
-			var exchangeService = new ExchangeServicePortTypeClient(binding, endpointAddress);
+			using var exchangeService = new ExchangeServicePortTypeClient(binding, endpointAddress);
 			exchangeService.ClientCredentials.UserName.UserName = username;
 			exchangeService.ClientCredentials.UserName.Password = password;
 			var calendarView = new CalendarViewType

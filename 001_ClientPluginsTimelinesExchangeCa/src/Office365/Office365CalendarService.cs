@@ -31,7 +31,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         {
             return Task.Run(() =>
             {
-                var client = new ExchangeServicePortTypeClient(new BasicHttpBinding(BasicHttpSecurityMode.Transport), new EndpointAddress(ConfigurationManager.AppSettings["O365WebServiceUrl"]));
+                using var client = new ExchangeServicePortTypeClient(new BasicHttpBinding(BasicHttpSecurityMode.Transport), new EndpointAddress(ConfigurationManager.AppSettings["O365WebServiceUrl"]));
                 using (new OperationContextScope(client.InnerChannel))
                 {
                     var request = new HttpRequestMessageProperty();
