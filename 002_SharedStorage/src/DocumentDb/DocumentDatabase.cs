@@ -28,15 +28,19 @@ namespace Shared.Storage.DocumentDb
                 _configurations[typeof(T)] = configuration;
         }
 
+        private DocumentConfiguration<T> Configuration<T>()
+        {
+            lock (_configurations)
+                return (DocumentConfiguration<T>)_configurations[typeof(T)];
+        }
+
         /// <summary>
         /// The stored documents of T's document type, each passed through the configured metadata
         /// update.
         /// </summary>
         public Task<IEnumerable<T>> GetAsync<T>(DocumentQuery query, CancellationToken cancellationToken)
         {
-            DocumentConfiguration<T> configuration;
-            lock (_configurations)
-                configuration = (DocumentConfiguration<T>)_configurations[typeof(T)];
+            var configuration = Configuration<T>();
             var documents = new List<T>();
             using (var queryable = _provider.OpenConnection())
             using (var command = queryable.CreateCommand("SELECT Id, Timestamp, Content FROM Documents WHERE DocumentType = @p0", configuration.DocumentType))
@@ -58,9 +62,7 @@ namespace Shared.Storage.DocumentDb
         /// </summary>
         public Task InsertAsync<T>(T document, CancellationToken cancellationToken)
         {
-            DocumentConfiguration<T> configuration;
-            lock (_configurations)
-                configuration = (DocumentConfiguration<T>)_configurations[typeof(T)];
+            var configuration = Configuration<T>();
             var content = JObject.FromObject(document);
             foreach (var member in configuration.NotSerialized)
                 content.Remove(((MemberExpression)member.Body).Member.Name);
