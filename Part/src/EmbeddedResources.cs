@@ -23,7 +23,7 @@ internal sealed class StringResources
 
 		private StringCache()
 		{
-			Stream stream = hp.bn(Assembly.GetExecutingAssembly().GetManifestResourceStream(Decoder(0)));
+			Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(Decoder(0));
 			BinaryReader reader = new BinaryReader(stream);
 			this.strings = new Dictionary<int, string>();
 			long length = stream.Length;
@@ -84,7 +84,7 @@ internal class DataTables
 
 		private DataLoader()
 		{
-			Stream stream = hp.bn(Assembly.GetExecutingAssembly().GetManifestResourceStream(Provider()));
+			Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(Provider());
 			this.Load(stream);
 		}
 
@@ -230,7 +230,7 @@ internal class DataTables
 	{
 		Array result;
 		// The stream is disposed once the array has been read.
-		using (MemoryStream memoryStream = hp.bn(new MemoryStream(bytes)))
+		using (MemoryStream memoryStream = new MemoryStream(bytes))
 		{
 			result = DataTables.DataLoader.ReadArray(memoryStream);
 		}

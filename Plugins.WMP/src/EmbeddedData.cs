@@ -26,7 +26,7 @@ internal class EmbeddedData
 
 	public static Array Deserialize(byte[] m)
 	{
-		MemoryStream memoryStream = ah.bn(new MemoryStream(m));
+		MemoryStream memoryStream = new MemoryStream(m);
 		Array result;
 		try
 		{
@@ -78,7 +78,7 @@ internal class EmbeddedData
 
 		private DataTables()
 		{
-			Stream stream = ah.bn(Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceNameSource()));
+			Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceNameSource());
 			Load(stream);
 		}
 
