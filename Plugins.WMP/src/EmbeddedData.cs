@@ -4,29 +4,29 @@ using System.Reflection;
 
 internal class EmbeddedData
 {
-	public static int GetInt(int i)
+	public static int GetInt(int index)
 	{
-		return DataTables.Instance.IntValues[i];
+		return DataTables.Instance.IntValues[index];
 	}
 
-	public static long GetLong(int j)
+	public static long GetLong(int index)
 	{
-		return DataTables.Instance.LongValues[j];
+		return DataTables.Instance.LongValues[index];
 	}
 
-	public static float GetFloat(int k)
+	public static float GetFloat(int index)
 	{
-		return DataTables.Instance.FloatValues[k];
+		return DataTables.Instance.FloatValues[index];
 	}
 
-	public static double GetDouble(int l)
+	public static double GetDouble(int index)
 	{
-		return DataTables.Instance.DoubleValues[l];
+		return DataTables.Instance.DoubleValues[index];
 	}
 
-	public static Array Deserialize(byte[] m)
+	public static Array Deserialize(byte[] bytes)
 	{
-		MemoryStream memoryStream = new MemoryStream(m);
+		MemoryStream memoryStream = new MemoryStream(bytes);
 		Array result;
 		try
 		{
@@ -36,7 +36,7 @@ internal class EmbeddedData
 		{
 			if (memoryStream != null)
 			{
-				((IDisposable)memoryStream).Dispose();
+				memoryStream.Dispose();
 			}
 		}
 		return result;
@@ -129,9 +129,9 @@ internal class EmbeddedData
 			}
 		}
 
-		internal static Array ReadArray(Stream q)
+		internal static Array ReadArray(Stream stream)
 		{
-			BinaryReader binaryReader = new BinaryReader(q);
+			BinaryReader binaryReader = new BinaryReader(stream);
 			string typeName = binaryReader.ReadString();
 			int count = binaryReader.ReadInt32() ^ 0x7416E0CB;
 			byte kind = binaryReader.ReadByte();
