@@ -16,21 +16,14 @@ namespace CyveTor.Client.Win.Migrator.CommandLineParsing
         /// </summary>
         static CommandLineParameters()
         {
-            CommandLineParameter dataDir = new CommandLineParameter("--migrator-data-directory", true);
-            CommandLineParameter logsDir = new CommandLineParameter("--migrator-logs-directory", true);
-            CommandLineParameter tempDir = new CommandLineParameter("--migrator-temp-directory", true);
+            DataDir = new CommandLineParameter("--migrator-data-directory", true);
+            LogsDir = new CommandLineParameter("--migrator-logs-directory", true);
+            TempDir = new CommandLineParameter("--migrator-temp-directory", true);
             // The profiler option is a switch that takes no value, so when it is present the
             // parser stores it with an empty string.
-            CommandLineParameter profiler = new CommandLineParameter("--migrator-profiler", false);
-            CommandLineParameter password = new CommandLineParameter("--migrator-password", true);
-            CommandLineParameter sourceDatabaseFile = new CommandLineParameter("--migrator-source-database-file", true);
-
-            DataDir = dataDir;
-            LogsDir = logsDir;
-            TempDir = tempDir;
-            Profiler = profiler;
-            Password = password;
-            SourceDatabaseFile = sourceDatabaseFile;
+            Profiler = new CommandLineParameter("--migrator-profiler", false);
+            Password = new CommandLineParameter("--migrator-password", true);
+            SourceDatabaseFile = new CommandLineParameter("--migrator-source-database-file", true);
             // The parser matches options only against the array it is given, so any new option
             // must also be added here to be recognised.
             All = new CommandLineParameter[] { DataDir, LogsDir, TempDir, Profiler, Password, SourceDatabaseFile };
