@@ -16,12 +16,12 @@ namespace Plugins.WMP
             trackTitleNodeFinder = new AutomationPath(new[] { new AutomationNodeRule(ControlType.Pane), new AutomationNodeRule(ControlType.Custom), new AutomationNodeRule(ControlType.Edit) }, false);
         }
 
-        private static bool IsLegacy(ApplicationInfo a)
+        private static bool IsLegacy(ApplicationInfo application)
         {
             // Matches a player 12 module version (an older player names its own build, such as
             // 12.0.17134.1) with a file version below 12.0.18362. A missing file version never matches.
-            return a.Process.MainModuleVersion?.StartsWith("12.0.", StringComparison.Ordinal) == true &&
-                   a.Process.FileVersion is Version version && version < new Version(12, 0, 18362);
+            return application.Process.MainModuleVersion?.StartsWith("12.0.", StringComparison.Ordinal) == true &&
+                   application.Process.FileVersion is Version version && version < new Version(12, 0, 18362);
         }
 
         public DocumentInfo GetDocument(ApplicationInfo application)
@@ -34,15 +34,15 @@ namespace Plugins.WMP
         public DocumentInfo GetDocumentFromProcess(IntPtr windowHandle)
         {
             TimeSpan timeSpan;
-            string dependencyValue;
+            string trackTitle;
 
             // Returns null when the path finds no text. Text that parses as a TimeSpan, such as
             // "01:23", is the play time rather than a title, so it is ignored.
-            if ((dependencyValue = trackTitleNodeFinder.GetText(windowHandle)) != null && !TimeSpan.TryParse(dependencyValue, out timeSpan))
+            if ((trackTitle = trackTitleNodeFinder.GetText(windowHandle)) != null && !TimeSpan.TryParse(trackTitle, out timeSpan))
                 return new DocumentInfo
                 {
-                    Url = dependencyValue,
-                    Title = dependencyValue,
+                    Url = trackTitle,
+                    Title = trackTitle,
                     Description = "Windows Media Player"
                 };
 

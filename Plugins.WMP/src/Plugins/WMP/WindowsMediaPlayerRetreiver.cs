@@ -16,11 +16,11 @@ namespace Plugins.WMP
             trackTitleNodeFinder = new AutomationPath(new[] { new AutomationNodeRule(ControlType.Pane), new AutomationNodeRule(ControlType.Group), new AutomationNodeRule(ControlType.Edit) }, false);
         }
 
-        private static bool IsCurrentVersion(ApplicationInfo a)
+        private static bool IsCurrentVersion(ApplicationInfo application)
         {
             // Matches only the exact module version string and a file version of 12.0.18362 or
             // above. A missing file version never matches.
-            return string.Equals(a.Process.MainModuleVersion, "12.0.18362.1", StringComparison.Ordinal) && a.Process.FileVersion is {} version && version >= new Version(12, 0, 18362);
+            return string.Equals(application.Process.MainModuleVersion, "12.0.18362.1", StringComparison.Ordinal) && application.Process.FileVersion is {} version && version >= new Version(12, 0, 18362);
         }
 
         public DocumentInfo GetDocument(ApplicationInfo application)
@@ -33,14 +33,14 @@ namespace Plugins.WMP
         public DocumentInfo GetDocumentFromProcess(IntPtr windowHandle)
         {
             TimeSpan timeSpan;
-            string dependencyValue;
+            string trackTitle;
             // Returns null when no text is found. Returns null when the text parses as a TimeSpan,
             // such as "3:05", because that is the play time shown instead of a title.
-            if ((dependencyValue = trackTitleNodeFinder.GetText(windowHandle)) != null && !TimeSpan.TryParse(dependencyValue, out timeSpan))
+            if ((trackTitle = trackTitleNodeFinder.GetText(windowHandle)) != null && !TimeSpan.TryParse(trackTitle, out timeSpan))
                 return new DocumentInfo
                 {
-                    Url = dependencyValue,
-                    Title = dependencyValue,
+                    Url = trackTitle,
+                    Title = trackTitle,
                     Description = "Windows Media Player"
                 };
             return null;
