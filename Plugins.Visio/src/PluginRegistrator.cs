@@ -9,7 +9,7 @@ namespace Plugins.Visio
 	{
 		public PluginRegistrator(IServiceRegistry serviceRegistry)
 		{
-			serviceRegistry.RegisterInstance<IDocumentRetreiver>(new VisioRetriever()); ;
+			serviceRegistry.RegisterInstance<IDocumentRetreiver>(new VisioRetriever());
 		}
 	}
 }

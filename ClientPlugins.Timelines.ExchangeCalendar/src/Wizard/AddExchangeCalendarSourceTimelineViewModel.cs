@@ -114,14 +114,14 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 			}
         }
 
-		public AddExchangeCalendarSourceTimelineViewModel(ITimelineFactory timelineFactory, ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365Authentication authentication, Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings)
+		public AddExchangeCalendarSourceTimelineViewModel(ITimelineFactory timelineFactory, ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365Authentication authentication, Office365CalendarService office365CalenderService, IPE repository, GlobalAppSettings globalAppSettings)
 		{
 			mTimelineFactory = timelineFactory;
 			mTimelineEntityFactory = timelineEntityFactory;
 			this.credentials = credentials;
 			this.authentication = authentication;
 			this.calendarService = office365CalenderService;
-            this.repository = iIpe;
+            this.repository = repository;
 			this.appSettings = globalAppSettings;
 			Name = Translation.Current["Import_Office365_calendar"];
 			Title = Translation.Current["Import_Office365_calendar"];
