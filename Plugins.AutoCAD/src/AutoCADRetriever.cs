@@ -25,12 +25,12 @@ namespace Plugins.AutoCAD
 
         DocumentInfo GetCurrentDocument()
         {
-            dynamic dsm = null;
+            dynamic documentManager = null;
             try
             {
                 // Any COM failure here propagates to the caller; the finally block still runs.
-                dsm = "AutoCAD.DocumentManager".GetComObject();
-                var currentDocument = ReflectionDynamicWrapperExtension.AsDynamicWrapper(dsm).MdiActiveDocument;
+                documentManager = "AutoCAD.DocumentManager".GetComObject();
+                var currentDocument = ReflectionDynamicWrapperExtension.AsDynamicWrapper(documentManager).MdiActiveDocument;
                 var documentName = ReflectionDynamicWrapperExtension.AsDynamicWrapper(currentDocument).Name;
                 // An empty or missing name yields null, meaning no document is reported for this
                 // window.
@@ -49,8 +49,8 @@ namespace Plugins.AutoCAD
             {
                 // Release only when the lookup produced an object, so a failed lookup leaves
                 // nothing to release.
-                if (dsm != null)
-                    Marshal.FinalReleaseComObject(dsm);
+                if (documentManager != null)
+                    Marshal.FinalReleaseComObject(documentManager);
             }
         }
     }

@@ -100,9 +100,9 @@ namespace Plugins.BluebeamRevu
             RecentFilesByProcessId[processId] = GetRecentFiles(path).Select(x =>
                 new
                 {
-                    First = x.Title.ToLowerInvariant(),
-                    Second = x
-                }).GroupBy(x => x.First).Select(x => x.OrderByDescending(e => e.Second.Modified).First()).ToReadOnlyDictionary(x => x.First, x => x.Second);
+                    Key = x.Title.ToLowerInvariant(),
+                    Record = x
+                }).GroupBy(x => x.Key).Select(x => x.OrderByDescending(e => e.Record.Modified).First()).ToReadOnlyDictionary(x => x.Key, x => x.Record);
             // Stored after the map so a read that throws leaves the old time and is retried next
             // call.
             fileChangedTimes[processId] = path.LastWriteTime;
